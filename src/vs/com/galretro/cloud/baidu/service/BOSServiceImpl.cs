@@ -58,7 +58,7 @@ namespace vs.com.galretro.cloud.baidu.service
 
             // 第二步，获取文件，分块上传
             long partSize = 1024 * 1024 * 5;
-            FileInfo fileToUpload = new FileInfo(@"data\input\sample.txt");
+            FileInfo fileToUpload = new FileInfo(@"data/input/sample.txt");
             int partCount = (int)(fileToUpload.Length / partSize);
             if (fileToUpload.Length % partSize != 0)
             {
@@ -281,8 +281,8 @@ namespace vs.com.galretro.cloud.baidu.service
                 client.CreateBucket(bucketName);
             }
 
-            PutObjectResponse response_file = client.PutObject(bucketName, key_file, new FileInfo(@"data\input\sample.txt"));
-            PutObjectResponse response_stream = client.PutObject(bucketName, key_stream, new FileInfo(@"data\input\sample.txt").OpenRead());
+            PutObjectResponse response_file = client.PutObject(bucketName, key_file, new FileInfo(@"data/input/sample.txt"));
+            PutObjectResponse response_stream = client.PutObject(bucketName, key_stream, new FileInfo(@"data/input/sample.txt").OpenRead());
             PutObjectResponse response_byte = client.PutObject(bucketName, key_byte, System.Text.Encoding.Default.GetBytes(@"sampledata"));
             PutObjectResponse response_string = client.PutObject(bucketName, key_string, "sampledata");
 
@@ -344,7 +344,7 @@ namespace vs.com.galretro.cloud.baidu.service
             System.Console.WriteLine(result);
 
             //4 获得对象并保存到文件
-            FileInfo objAsFile = new FileInfo(@"data\output\GetObjectSample.txt");
+            FileInfo objAsFile = new FileInfo(@"data/output/GetObjectSample.txt");
             client.GetObject(bucketName, objectKey, objAsFile);
             result = File.ReadAllText(objAsFile.FullName);
             System.Console.WriteLine(result);
@@ -369,7 +369,7 @@ namespace vs.com.galretro.cloud.baidu.service
                 client.CreateBucket(bucketName);
 
                 //2 PutObject from file
-                FileInfo file = new FileInfo(@"data\input\sample.txt");
+                FileInfo file = new FileInfo(@"data/input/sample.txt");
                 PutObjectResponse putObjectResponseFromFile = client.PutObject(bucketName, objectKey, file);
                 System.Console.WriteLine(putObjectResponseFromFile.ETAG);
 
@@ -384,7 +384,7 @@ namespace vs.com.galretro.cloud.baidu.service
                 BosObject bosObject = client.GetObject(bucketName, objectKey);
                 ObjectMetadata objectMetadata = bosObject.ObjectMetadata;
                 Stream objectStream = bosObject.ObjectContent;
-                FileStream fileStream = new FileInfo(@"data\output\sample.txt").OpenWrite();
+                FileStream fileStream = new FileInfo(@"data/output/sample.txt").OpenWrite();
                 byte[] buffer = new byte[2048];
                 int byteRead = 0;
                 while ((byteRead = objectStream.Read(buffer, 0, buffer.Length)) > 0)

@@ -1,0 +1,9 @@
+using System.Collections;
+
+namespace vs.com.dalbero.evdalor.telrerel.dci.ped.itf
+{
+    public interface IDCIConfiguration
+    {
+        IDictionary GlobalParamMap { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace vs.com.dalbero.evdalor.telrerel.dci.ped.itf
+{
+    public interface IDCITask
+    {
+        IDCIConfiguration ConfigInfo { get; }
+    }
+}
