@@ -107,13 +107,14 @@ namespace BaiduBce.Services.Bos
 
         public BosObject GetObject(GetObjectRequest request)
         {
-            byte[] data = GetObjectContent(request.BucketName, request.Key);
+            BosObject stored = Find(request.BucketName, request.Key);
+            byte[] data = ((MemoryStream)stored.ObjectContent).ToArray();
             long start = request.Range == null ? 0 : request.Range[0];
             long end = request.Range == null ? data.Length - 1 : Math.Min(request.Range[1], data.Length - 1);
             return new BosObject
             {
                 ObjectContent = new MemoryStream(data, (int)start, (int)(end - start + 1), false),
-                ObjectMetadata = GetObjectMetadata(request.BucketName, request.Key)
+                ObjectMetadata = stored.ObjectMetadata
             };
         }
 
@@ -139,17 +140,14 @@ namespace BaiduBce.Services.Bos
 
         public CopyObjectResponse CopyObject(CopyObjectRequest request)
         {
-            lock (Buckets)
+            BosObject source = Find(request.SourceBucketName, request.SourceKey);
+            ObjectMetadata metadata = new ObjectMetadata
             {
-                ObjectMetadata source = GetObjectMetadata(request.SourceBucketName, request.SourceKey);
-                ObjectMetadata metadata = new ObjectMetadata
-                {
-                    ContentType = source.ContentType,
-                    UserMetadata = (request.NewObjectMetadata ?? source).UserMetadata
-                };
-                Store(request.BucketName, request.Key, GetObjectContent(request.SourceBucketName, request.SourceKey), metadata);
-                return new CopyObjectResponse();
-            }
+                ContentType = source.ObjectMetadata.ContentType,
+                UserMetadata = (request.NewObjectMetadata ?? source.ObjectMetadata).UserMetadata
+            };
+            Store(request.BucketName, request.Key, ((MemoryStream)source.ObjectContent).ToArray(), metadata);
+            return new CopyObjectResponse();
         }
 
         public ListObjectsResponse ListObjects(string bucketName)
