@@ -192,15 +192,15 @@ namespace BaiduBOS.Tests
         }
 
         [Fact]
-        public void Sample1RunsOnANewBucketAndDoesNothingOnAnExistingOne()
+        public void Sample1RunsOnANewBucketAndFailsOnAnExistingOne()
         {
             string objectKey = ConfigurationManager.AppSettings["baidu.bos.objectKey"];
-            File.Delete("data/output/sample.txt");
+            File.WriteAllText("data/output/sample.txt", new string('x', 1000));
             string[] lines = PrintedOnBucket("sample1-test", api.sample1);
             string etag = Client.GetObjectMetadata("sample1-test", objectKey).ETag;
             Assert.Equal(new[] { etag, "ObjectKey: " + objectKey, etag, new FileInfo(Input).Length.ToString() }, lines);
             Assert.Equal(File.ReadAllBytes(Input), File.ReadAllBytes("data/output/sample.txt"));
-            Assert.Empty(PrintedOnBucket("sample1-test", api.sample1));
+            Assert.Throws<FaultException>(() => PrintedOnBucket("sample1-test", api.sample1));
         }
     }
 }

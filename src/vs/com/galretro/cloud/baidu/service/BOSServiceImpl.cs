@@ -384,7 +384,7 @@ namespace vs.com.galretro.cloud.baidu.service
                 BosObject bosObject = client.GetObject(bucketName, objectKey);
                 ObjectMetadata objectMetadata = bosObject.ObjectMetadata;
                 Stream objectStream = bosObject.ObjectContent;
-                FileStream fileStream = new FileInfo(@"data/output/sample.txt").OpenWrite();
+                FileStream fileStream = new FileInfo(@"data/output/sample.txt").Create();
                 byte[] buffer = new byte[2048];
                 int byteRead = 0;
                 while ((byteRead = objectStream.Read(buffer, 0, buffer.Length)) > 0)
@@ -398,12 +398,15 @@ namespace vs.com.galretro.cloud.baidu.service
             }
             catch (BceServiceException)
             {
+                throw;
             }
             catch (BceClientException)
             {
+                throw;
             }
             catch (Exception)
             {
+                throw;
             }
         }
 		#endregion
@@ -495,12 +498,15 @@ namespace vs.com.galretro.cloud.baidu.service
             }
             catch (BceServiceException)
             {
+                throw;
             }
             catch (BceClientException)
             {
+                throw;
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
