@@ -546,8 +546,8 @@ namespace vs.com.galretro.cloud.baidu.service
 			if (IDCIC == null)
 			{
 				IApplicationContext ctx = ContextRegistry.GetContext();
-				var OTT = ctx.GetObject("LocalModule") as IDCITask;
-				IDCIC = OTT.ConfigInfo;
+				var localModule = ctx.GetObject("LocalModule") as IDCITask;
+				IDCIC = localModule.ConfigInfo;
 			}
 
 			if (string.IsNullOrEmpty(sAccessKeyId)) sAccessKeyId = IDCIC.GlobalParamMap["baidu.login.accessKeyId"] as string;
