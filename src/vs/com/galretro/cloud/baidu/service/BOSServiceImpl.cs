@@ -240,7 +240,7 @@ namespace vs.com.galretro.cloud.baidu.service
         
             //1 复制一个对象
             string destKey = "CopyObjectSample-key2";
-            CopyObjectResponse response = client.CopyObject(bucketName, sourceKey, bucketName, destKey);
+            client.CopyObject(bucketName, sourceKey, bucketName, destKey);
             Console.WriteLine(System.Text.Encoding.UTF8.GetString(client.GetObjectContent(bucketName, destKey)));
 
             //2 自定义用户元数据的方式复制一个对象
